@@ -24,13 +24,13 @@ namespace KNmIngreBD.Tests
             host.Close();
         }
 
-        KNmIngre Connect(string user = "ana")
+        KNmIngre Connect()
         {
             KNmIngre ingre = new KNmIngre();
             ingre.Set_Appserver("localhost:" + port, "KNmIngreWCF");
             object dataOut;
             string error;
-            Assert.Equal(0, ingre.ProgramLogin(new object[] { user, "clave" }, out dataOut, out error));
+            Assert.Equal(0, ingre.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
             return ingre;
         }
 
