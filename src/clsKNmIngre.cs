@@ -41,8 +41,8 @@ namespace KNmIngreBD
     public class KNmIngre : IKNmIngre, Midas.IAppServer, IDisposable
     {
         /// <summary>
-        /// This text is shown to the COM client when a call fails on communication or timeout in
-        /// the methods that do not retry. It is prefixed with the exception type name.
+        /// This text is shown to the COM client when a call that is not retried fails on
+        /// communication or timeout. It is prefixed with the exception type name.
         /// </summary>
         String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
@@ -105,19 +105,12 @@ namespace KNmIngreBD
                     return retorno;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException oException)
             {
+                // The server may have applied the delta before the reply timed out, so only the
+                // channel is opened again and the delta is not sent again.
                 InicializaServer();
-                Object retorno;
-                retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retorno == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return retorno;
-                }
+                throw new COMException(oException.GetType().FullName + Message);
             }
             catch (Exception oEx)
             {
@@ -569,14 +562,12 @@ namespace KNmIngreBD
                 pDataOUT = lArrDatosOut;
                 return lRetorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException oException)
             {
+                // The statement may have run on the server before the reply timed out, so only the
+                // channel is opened again and the statement is not run again.
                 InicializaServer();
-                object[] lArrDatosIn = (object[])pDataIN;
-                object[] lArrDatosOut;
-                int lRetorno = com.EjecutarSQL(lArrDatosIn, out lArrDatosOut, out pStError);
-                pDataOUT = lArrDatosOut;
-                return lRetorno;
+                throw new COMException(oException.GetType().FullName + "  " + Message);
             }
             catch (Exception oEx)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
@@ -122,14 +123,43 @@ namespace KNmIngreBD.Tests
             object ownerData = null;
             int errorCount;
             ingre.AS_ApplyUpdates("Reingreso", new byte[] { 7 }, 0, out errorCount, ref ownerData);
-            RestartServer();
-            object dataOut;
-            string error;
-            Assert.Equal(0, ingre.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
-            RestartServer();
             object parameters = DBNull.Value;
             int recsOut;
+            RestartServer();
             Assert.Equal(new byte[] { 7 }, ingre.AS_GetRecords("Reingreso", -1, out recsOut, 0, "", ref parameters, ref ownerData));
+            RestartServer();
+            Assert.Equal(new byte[] { 7 }, ingre.AS_GetRecords("Reingreso", -1, out recsOut, 0, "", ref parameters, ref ownerData));
+        }
+
+        [Fact]
+        public void TimedOutUpdateOrStatementIsNotSentAgain()
+        {
+            KNmIngre ingre = Connect();
+            object ownerData = null;
+            int errorCount;
+            object dataOut;
+            string error;
+            KNmIngreServer.KNmIngreService.ReplyDelay = TimeSpan.FromSeconds(3);
+            try
+            {
+                ShortenOperationTimeout(ingre);
+                Assert.Contains("Timeout", Assert.Throws<COMException>(() => ingre.AS_ApplyUpdates("Una vez", new byte[] { 3 }, 0, out errorCount, ref ownerData)).Message);
+                ShortenOperationTimeout(ingre);
+                Assert.Contains("Timeout", Assert.Throws<COMException>(() => ingre.EjecutarSQL(new object[] { "DELETE FROM nomina" }, out dataOut, out error)).Message);
+            }
+            finally
+            {
+                KNmIngreServer.KNmIngreService.ReplyDelay = TimeSpan.Zero;
+            }
+            object parameters = DBNull.Value;
+            int recsOut;
+            Assert.Equal(new byte[] { 3 }, ingre.AS_GetRecords("Una vez", -1, out recsOut, 0, "", ref parameters, ref ownerData));
+        }
+
+        static void ShortenOperationTimeout(KNmIngre ingre)
+        {
+            object channel = typeof(KNmIngre).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ingre);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
         }
 
         [Fact]

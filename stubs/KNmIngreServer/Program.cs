@@ -15,6 +15,9 @@ namespace KNmIngreServer
     {
         // Provider name -> the Delta packets applied to it, shared by all sessions.
         static readonly Dictionary<string, List<byte[]>> Store = new Dictionary<string, List<byte[]>>();
+        // How long AS_ApplyUpdates and EjecutarSQL wait after their work before they reply; the
+        // tests raise it to make a client time out.
+        public static TimeSpan ReplyDelay = TimeSpan.Zero;
         string user;
         string company;
 
@@ -38,6 +41,7 @@ namespace KNmIngreServer
                 Store[ProviderName].Add((byte[])Delta);
             }
             ErrorCount = 0;
+            Thread.Sleep(ReplyDelay);
             return null;
         }
 
@@ -153,6 +157,7 @@ namespace KNmIngreServer
             }
             pDataOUT = new object[] { statement, company };
             pStError = "";
+            Thread.Sleep(ReplyDelay);
             return 0;
         }
 
