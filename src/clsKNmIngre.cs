@@ -343,13 +343,13 @@ namespace KNmIngreBD
             {
                 p_data_out = 0;
                 p_txtError = oException.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException oException)
             {
                 p_data_out = 0;
                 p_txtError = oException.Message;
-                return 0;
+                return 1;
             }
             catch (Exception oEx)
             {
@@ -614,8 +614,8 @@ namespace KNmIngreBD
             // go over the new one.
             this.Set_Appserver(g_valueA, g_valueB);
             // InicializaServer replays the last ProgramLogin input kept in g_data_in on the new
-            // channel. Only a return of 1 is treated as a rejected login. A 0 from the
-            // CommunicationException or TimeoutException branches of ProgramLogin passes through.
+            // channel. A return of 1 is treated as a rejected login, and so is a communication or
+            // timeout error in ProgramLogin, which also returns 1.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -630,7 +630,12 @@ namespace KNmIngreBD
             g_valueB = valueB;
 
             // The session is tied to this channel (SessionMode.Required), so a new channel starts
-            // a new server session. That is why InicializaServer logs in again afterwards.
+            // a new server session. That is why InicializaServer logs in again afterwards. The
+            // channel it replaces is aborted, so its session and socket are released.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKNmIngreWCF>(valueA, valueB).Channel;
         }
 
