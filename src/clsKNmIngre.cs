@@ -194,8 +194,7 @@ namespace KNmIngreBD
 
             try
             {
-                Object[] OwnerDataNew = parameter;
-                return com.AS_DataRequest(ProviderName, OwnerDataNew);
+                return com.AS_DataRequest(ProviderName, parameter);
             }
             catch (FaultException oEx)
             {
@@ -204,8 +203,7 @@ namespace KNmIngreBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                Object[] OwnerDataNew = parameter;
-                return com.AS_DataRequest(ProviderName, OwnerDataNew);
+                return com.AS_DataRequest(ProviderName, parameter);
             }
             catch (TimeoutException oException)
             {
