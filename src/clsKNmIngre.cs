@@ -487,8 +487,7 @@ namespace KNmIngreBD
             try
             {
                 object[] lArrDatosIn = (object[])pDataIN;
-                int lRetorno = com.GenerarRMT(lArrDatosIn);
-                return lRetorno;
+                return com.GenerarRMT(lArrDatosIn);
             }
             catch (FaultException oEx)
             {
